@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixtelin.Synapse3.ViewModelCommon;
 using System.Windows.Input;
@@ -40,6 +41,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
         Path memoryIcon;
         NewMouseSensitivityStageViewModel m_SensitivityStageViewModel;
         BatteryIndicatorVM.BatteryIndicatorVM batteryDetailsDataContext;
+        readonly SemaphoreSlim storedMacrosListLock = new SemaphoreSlim(1, 1);
         
         /// <summary>
         /// Default slot count, used until the device reports its own maximum.
@@ -445,108 +447,119 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
         public async Task UpdateStoredMacrosList()
         {
             RzLogger.WriteLine("JillVM UpdateStoredMacrosList called");
-            GetJill.JillStoredMacrosList = new ObservableCollection<JillStoredMacros>();
-
-            Device iSelectedDevice = UtilityFunctions.ConvertDevice(ApplicationSetting.GetApplicationSettingInstance().CurrentDevice);
-            using (MacroClient macroClient = new MacroClient())
-            using (var obmClient = new OnBoardMemClient())
+            // Rebuilds run one at a time: the list and the free memory are shared, so two overlapping
+            // rebuilds (a selection change and the caller's own call) would subtract the macros twice
+            // and add their rows twice.
+            await storedMacrosListLock.WaitAsync();
+            try
             {
-                // Hardcoding 100% for internal memory
-                GetJill.AvailableMem = 100;
-                var objOnBoardMemoryInfo = await obmClient.GetOnBoardMacroProfileListAsync(iSelectedDevice);
+                GetJill.JillStoredMacrosList = new ObservableCollection<JillStoredMacros>();
 
-                if (objOnBoardMemoryInfo != null)
+                Device iSelectedDevice = UtilityFunctions.ConvertDevice(ApplicationSetting.GetApplicationSettingInstance().CurrentDevice);
+                using (MacroClient macroClient = new MacroClient())
+                using (var obmClient = new OnBoardMemClient())
                 {
-                    foreach (var obmMacro in objOnBoardMemoryInfo)
+                    // Hardcoding 100% for internal memory
+                    GetJill.AvailableMem = 100;
+                    var objOnBoardMemoryInfo = await obmClient.GetOnBoardMacroProfileListAsync(iSelectedDevice);
+
+                    if (objOnBoardMemoryInfo != null)
                     {
-                        var macroSynMacro = macroClient.Get(obmMacro.Guid);
-
-                        if (macroSynMacro != null)
+                        foreach (var obmMacro in objOnBoardMemoryInfo)
                         {
-                            var macroSize = obmClient.GetMacroSize(iSelectedDevice.Handle, macroSynMacro);
-                            // Macros are merged by name, so two device entries with the same name
-                            // become one row whose profile list is the union of both, while the
-                            // size and subtraction below apply once per entry.
-                            var existingMacro = GetJill.JillStoredMacrosList.FirstOrDefault(x => x.MacroName == obmMacro.Name);
-                            if (existingMacro == null)
+                            var macroSynMacro = macroClient.Get(obmMacro.Guid);
+
+                            if (macroSynMacro != null)
                             {
-                                existingMacro = new JillStoredMacros();
-                                GetJill.JillStoredMacrosList.Add(existingMacro);
-                            }
-
-                            existingMacro.IsSupported = true;
-                            existingMacro.MacroName = macroSynMacro.Name;
-                            existingMacro.RequiredMem = macroSize;
-
-                            // Each stored macro reduces the remaining percentage; with macros of
-                            // size 30 and 25 the value drops from 100 to 45.
-                            GetJill.AvailableMem -= macroSize;
-
-                            foreach (var profile in obmMacro.OnBoardProfiles)
-                            {
-                                if (!existingMacro.ProfileNames.Contains(profile.Name))
+                                var macroSize = obmClient.GetMacroSize(iSelectedDevice.Handle, macroSynMacro);
+                                // Macros are merged by name, so two device entries with the same name
+                                // become one row whose profile list is the union of both, while the
+                                // size and subtraction below apply once per entry.
+                                var existingMacro = GetJill.JillStoredMacrosList.FirstOrDefault(x => x.MacroName == obmMacro.Name);
+                                if (existingMacro == null)
                                 {
-                                    existingMacro.ProfileNames.Add(profile.Name);
+                                    existingMacro = new JillStoredMacros();
+                                    GetJill.JillStoredMacrosList.Add(existingMacro);
                                 }
-                            }
-                        }
-                    }
-                }
 
-                // When no macro used any memory but a profile is already stored, one point is
-                // taken off so the display does not show memory as completely free.
-                if (GetJill.AvailableMem == 100)
-                {
-                    if (GetJill.JillOnBoardMemoryList.FirstOrDefault(d => d.ProfileAssigned) != null)
-                    {
-                        // Internal memory is already calculated. since there are profile already stored inside OBM.
-                        GetJill.AvailableMem -= 1;
-                    }
-                }
+                                existingMacro.IsSupported = true;
+                                existingMacro.MacroName = macroSynMacro.Name;
+                                existingMacro.RequiredMem = macroSize;
 
-                using (var mappingClient = new MappingClient())
-                {
-                    //Lets check all the macros assigned in the mappings. if there are macros that is too big and cannot fit into OBM, since it is not stored, we need to notify.
-                    var mappings = mappingClient.GetByDeviceHandle(iSelectedDevice.Handle);
-                    if (mappings != null)
-                    {
-                        foreach (var mapping in mappings.MappingList)
-                        {
-                            if (mapping.MappingGroup != Contract.MappingsLib.MappingGroup.MacroGroup) continue;
+                                // Each stored macro reduces the remaining percentage; with macros of
+                                // size 30 and 25 the value drops from 100 to 45.
+                                GetJill.AvailableMem -= macroSize;
 
-                            // Macros already on the device are skipped, so only mapped macros that
-                            // are not yet stored are checked against the remaining memory.
-                            if (obmClient.HasMacro(iSelectedDevice.Handle, mapping.MacroGroup.Id))
-                            {
-                                // this macro is has an existing macro in the OBM. there is no need to store.
-                                continue;
-                            }
-
-                            // retrieving the marcro from the MacroServices
-                            var macro = macroClient.Get(mapping.MacroGroup.Id);
-                            if (macro != null && macro.IsValid())
-                            {
-                                var macroSize = obmClient.GetMacroSize(iSelectedDevice.Handle, macro);
-                                // A mapped macro larger than what remains is listed as unsupported
-                                // so the user sees it was not stored; macros that fit are not
-                                // listed.
-                                if (macroSize > GetJill.AvailableMem)
+                                foreach (var profile in obmMacro.OnBoardProfiles)
                                 {
-                                    var macroNotStored = new JillStoredMacros()
+                                    if (!existingMacro.ProfileNames.Contains(profile.Name))
                                     {
-                                        IsSupported = false,
-                                        MacroName = macro.Name,
-                                        RequiredMem = macroSize
-                                    };
+                                        existingMacro.ProfileNames.Add(profile.Name);
+                                    }
+                                }
+                            }
+                        }
+                    }
 
-                                    GetJill.JillStoredMacrosList.Add(macroNotStored);
+                    // When no macro used any memory but a profile is already stored, one point is
+                    // taken off so the display does not show memory as completely free.
+                    if (GetJill.AvailableMem == 100)
+                    {
+                        if (GetJill.JillOnBoardMemoryList.FirstOrDefault(d => d.ProfileAssigned) != null)
+                        {
+                            // Internal memory is already calculated. since there are profile already stored inside OBM.
+                            GetJill.AvailableMem -= 1;
+                        }
+                    }
+
+                    using (var mappingClient = new MappingClient())
+                    {
+                        //Lets check all the macros assigned in the mappings. if there are macros that is too big and cannot fit into OBM, since it is not stored, we need to notify.
+                        var mappings = mappingClient.GetByDeviceHandle(iSelectedDevice.Handle);
+                        if (mappings != null)
+                        {
+                            foreach (var mapping in mappings.MappingList)
+                            {
+                                if (mapping.MappingGroup != Contract.MappingsLib.MappingGroup.MacroGroup) continue;
+
+                                // Macros already on the device are skipped, so only mapped macros that
+                                // are not yet stored are checked against the remaining memory.
+                                if (obmClient.HasMacro(iSelectedDevice.Handle, mapping.MacroGroup.Id))
+                                {
+                                    // this macro is has an existing macro in the OBM. there is no need to store.
+                                    continue;
+                                }
+
+                                // retrieving the marcro from the MacroServices
+                                var macro = macroClient.Get(mapping.MacroGroup.Id);
+                                if (macro != null && macro.IsValid())
+                                {
+                                    var macroSize = obmClient.GetMacroSize(iSelectedDevice.Handle, macro);
+                                    // A mapped macro larger than what remains is listed as unsupported
+                                    // so the user sees it was not stored; macros that fit are not
+                                    // listed.
+                                    if (macroSize > GetJill.AvailableMem)
+                                    {
+                                        var macroNotStored = new JillStoredMacros()
+                                        {
+                                            IsSupported = false,
+                                            MacroName = macro.Name,
+                                            RequiredMem = macroSize
+                                        };
+
+                                        GetJill.JillStoredMacrosList.Add(macroNotStored);
+                                    }
                                 }
                             }
                         }
                     }
                 }
+                RzLogger.WriteLine("JillVM UpdateStoredMacrosList Completed");
             }
-            RzLogger.WriteLine("JillVM UpdateStoredMacrosList Completed");
+            finally
+            {
+                storedMacrosListLock.Release();
+            }
         }
 
         public void ShowErrorMessage(int iResults, Profile profile)
