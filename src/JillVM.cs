@@ -472,10 +472,10 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                             if (macroSynMacro != null)
                             {
                                 var macroSize = obmClient.GetMacroSize(iSelectedDevice.Handle, macroSynMacro);
-                                // Macros are merged by name, so two device entries with the same name
-                                // become one row whose profile list is the union of both, while the
-                                // size and subtraction below apply once per entry.
-                                var existingMacro = GetJill.JillStoredMacrosList.FirstOrDefault(x => x.MacroName == obmMacro.Name);
+                                // Macros are merged by the name that the row shows, so two device entries
+                                // with the same name become one row whose profile list is the union of
+                                // both, while the size and subtraction below apply once per entry.
+                                var existingMacro = GetJill.JillStoredMacrosList.FirstOrDefault(x => x.MacroName == macroSynMacro.Name);
                                 if (existingMacro == null)
                                 {
                                     existingMacro = new JillStoredMacros();
@@ -971,7 +971,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
 
                         if (objJillOnBoardMemory.ProfileAssigned == false)
                         {
-                            var objJillDropOnBoardMemory = dropInfo.Data as JillOnBoardMemory;
+                            var objJillDropOnBoardMemory = GetJill.JillOnBoardMemoryList.FirstOrDefault(d => d.Index == (dropInfo.Data as JillOnBoardMemory).Index);
 
                             OnBoardMemSlot objOnBoardMemSlot = new OnBoardMemSlot() { Profile = objJillDropOnBoardMemory.Profile.DeviceProfile, Index = objJillOnBoardMemory.Index };
                             int iResults = client.AddProfile(currentDevice.Handle, objOnBoardMemSlot);
