@@ -67,7 +67,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
             CreateCancelCommand();
             CreateOverwriteCommand();
             CreateDeleteButtonPressedCommand();
-            CreateCancelDeleteCommandCommand();
+            CreateCancelDeleteCommand();
             CreateDeleteOnBoardProfileCommand();
             CreateOpenResetWindowCommand();
 
@@ -280,7 +280,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
         }
 
         public ICommand CancelDeleteCommand { get; internal set; }
-        void CreateCancelDeleteCommandCommand()
+        void CreateCancelDeleteCommand()
         {
             CancelDeleteCommand = new RelayCommand(CancelDelete);
         }
@@ -1125,11 +1125,11 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                         // name and is still in the list.
                         if (prActiveProfile.Name != "")
                         {
-                            var temp = objJill.GetProfileList.FirstOrDefault(p => p.DeviceProfile.ProfileId == prActiveProfile.ProfileId);
-                            if (temp != null)
+                            var activeProfile = objJill.GetProfileList.FirstOrDefault(p => p.DeviceProfile.ProfileId == prActiveProfile.ProfileId);
+                            if (activeProfile != null)
                             {
                                 objJill.IsCallFromUI = false;
-                                SelectedProfile = temp;
+                                SelectedProfile = activeProfile;
                                 objJill.IsCallFromUI = true;
                             }
                         }
