@@ -304,11 +304,11 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
             {
                 // First throws when the dictionary has no Drag_Here entry, so construction fails
                 // without it.
-                Dragheretext = (ApplicationSetting.GetApplicationSettingInstance().EnglishDictionary.Where(x => x.Key == "Drag_Here").First().Value);
+                Dragheretext = ApplicationSetting.GetApplicationSettingInstance().EnglishDictionary.Where(x => x.Key == "Drag_Here").First().Value;
             }
             else
             {
-                Dragheretext = (ApplicationSetting.GetApplicationSettingInstance().OthersDictionary.Where(x => x.Key == "Drag_Here").First().Value);
+                Dragheretext = ApplicationSetting.GetApplicationSettingInstance().OthersDictionary.Where(x => x.Key == "Drag_Here").First().Value;
             }
         }
 
@@ -383,7 +383,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                                     // A slot is editable only when the hashed login id of the
                                     // current user matches the id stored with the slot;
                                     // DropItemValidation rejects drops onto slots of another user.
-                                    objJillOnBoardMemory.SlotBelongToActiveUser = (OnboardMemMD5.CompareHashes(currentUserIxtelinIDHash, objOnBoardMemSlot.IxtelinID));
+                                    objJillOnBoardMemory.SlotBelongToActiveUser = OnboardMemMD5.CompareHashes(currentUserIxtelinIDHash, objOnBoardMemSlot.IxtelinID);
                                 }
                                 else
                                 {
@@ -402,7 +402,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                     await UpdateStoredMacrosList();
 
                     RzLogger.WriteLine("JillVM InitializeOBM Completed");
-                }), null); ;
+                }), null);
             }
         }
 
@@ -427,7 +427,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                         {
                             objJillOnBoardMemory.Profile = new JillProfile() { DeviceProfile = objOnBoardMemSlot.Profile, ProfileNameLocal = objOnBoardMemSlot.Profile.Name };
                             objJillOnBoardMemory.ProfileAssigned = true;
-                            objJillOnBoardMemory.SlotBelongToActiveUser = (OnboardMemMD5.CompareHashes(currentUserIxtelinIDHash, objOnBoardMemSlot.IxtelinID));
+                            objJillOnBoardMemory.SlotBelongToActiveUser = OnboardMemMD5.CompareHashes(currentUserIxtelinIDHash, objOnBoardMemSlot.IxtelinID);
                         }
                         else
                         {
@@ -1140,8 +1140,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
 
                         UpdateStoredMacrosList();
 
-                        GetProfileList = new ObservableCollection<JillProfile>(GetProfileList.OrderBy(o => o.ProfileNameLocal).
-                                                                                                    ToList<JillProfile>());
+                        GetProfileList = new ObservableCollection<JillProfile>(GetProfileList.OrderBy(o => o.ProfileNameLocal));
                     }
                 }
                 RzLogger.WriteLine("JillVM DeleteProfile Completed");
@@ -1213,8 +1212,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                     }
                 }
             }
-            GetProfileList = new ObservableCollection<JillProfile>(GetProfileList.OrderBy(o => o.ProfileNameLocal).
-                                                                                                    ToList<JillProfile>());
+            GetProfileList = new ObservableCollection<JillProfile>(GetProfileList.OrderBy(o => o.ProfileNameLocal));
             IsEscapeKey = false;
             RzLogger.WriteLine("JillVM EditProfile Completed");
         }
@@ -1264,8 +1262,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
 
                         UpdateStoredMacrosList();
 
-                        GetProfileList = new ObservableCollection<JillProfile>(GetProfileList.OrderBy(o => o.ProfileNameLocal).
-                                                                    ToList<JillProfile>());
+                        GetProfileList = new ObservableCollection<JillProfile>(GetProfileList.OrderBy(o => o.ProfileNameLocal));
                     }
                 }
                 finally
